@@ -274,7 +274,7 @@ namespace Torsario.Age3XRecRenamer.View
             // openRecordedGameDialog
             //
             this.openRecordedGameDialog.DefaultExt = "age3Yrec";
-            this.openRecordedGameDialog.Filter = "The Asian Dynasties Recorded Game Files|*.age3yrec|" +
+            this.openRecordedGameDialog.Filter = "The Asian Dynasties Recorded Game Files|*.age3Yrec|" +
                 "The WarChiefs Recorded Game Files|*.age3Xrec|" +
                 "Age of Empires III Recorded Game Files|*.age3rec|All files|*.*";
             this.openRecordedGameDialog.Multiselect = true;

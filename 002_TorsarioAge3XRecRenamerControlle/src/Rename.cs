@@ -121,9 +121,9 @@ namespace Torsario.Age3XRecRenamer.Controller{
 		{
 			foreach (String fileName in fileNames)
 			{
-				// Keeps everything up to and including the last backslash. A name without a
-				// backslash gives an empty path.
-				String path			= fileName.Substring(0,fileName.LastIndexOf('\\') +1);
+				// Keeps everything up to and including the last directory separator. A name
+				// without one gives an empty path.
+				String path			= fileName.Substring(0,fileName.LastIndexOf(Path.DirectorySeparatorChar) +1);
 				// The original extension is appended again. A file name without '.' makes
 				// Substring throw.
 				String newName		= BuildNewFileName(
@@ -229,11 +229,11 @@ namespace Torsario.Age3XRecRenamer.Controller{
 
 			foreach(int playerID in teamMembers)
 			{
-				RecordedGame.PlayerInfo	playerInfo	= rg.GetPlayerInfo(playerID);
-
 				// A non-positive ID ends the team list, so any entries after it are ignored.
 				if (playerID <= 0)
 					break;
+
+				RecordedGame.PlayerInfo	playerInfo	= rg.GetPlayerInfo(playerID);
 
 				if (!first) 
 					returnString += playerSeparator;

@@ -746,13 +746,13 @@ namespace Torsario.Age3XRecRenamer.Model
 
                 dbytes[7] = (byte)(s_F << 7 | (e_B >> 4));
                 // The 52-bit double mantissa is the 23-bit float mantissa shifted left by 29. The
-                // top 4 bits land in byte 6, the next 8 in byte 5 and the last 3 in byte 4, and
-                // the remaining low bytes are zero, so no precision is lost.
+                // top 4 bits land in byte 6, the next 8 in byte 5, the next 8 in byte 4 and the
+                // last 3 in byte 3, and the remaining low bytes are zero, so no precision is lost.
                 dbytes[6] = (byte)((e_B & 0x0F) << 4 | (m_F >> 19));
                 dbytes[5] = (byte)((m_F >> 11) & 0xFF);
-                dbytes[4] = (byte)((m_F << 5) & 0xE0);
+                dbytes[4] = (byte)((m_F >> 3) & 0xFF);
 
-                dbytes[3] = 0x00;
+                dbytes[3] = (byte)((m_F << 5) & 0xE0);
                 dbytes[2] = 0x00;
                 dbytes[1] = 0x00;
                 dbytes[0] = 0x00;
