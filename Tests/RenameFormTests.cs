@@ -164,6 +164,8 @@ namespace Torsario.Age3XRecRenamer.Tests
             using (form = Show(_file))
             {
                 Assert.Equal("pre-", Find<TextBox>(form, "prefixTextBox").Text);
+                Assert.Equal("-v-", Find<TextBox>(form, "teamSeparatorTextBox").Text);
+                Assert.True(Find<CheckBox>(form, "includeCivCheckBox").Checked);
                 Assert.True(Find<CheckBox>(form, "deleteOldFileCheckBox").Checked);
                 Assert.Equal(new object[] { "Teams", "Mode", "Map" },
                     Find<CheckedListBox>(form, "fieldsListBox").Items.Cast<object>().ToArray());
