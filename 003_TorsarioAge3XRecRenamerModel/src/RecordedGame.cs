@@ -491,7 +491,7 @@ namespace Torsario.Age3XRecRenamer.Model
             byte[] lengthArray;
             int uncompressedLength;
 
-            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 byte[] headerArray = new byte[_headerSize];
 
