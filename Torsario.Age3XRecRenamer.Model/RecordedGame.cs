@@ -110,25 +110,25 @@ namespace Torsario.Age3XRecRenamer.Model
                 // Number of leading characters removed from the raw version string before the
                 // patch table lookup. The lengths differ by expansion, and the default of 0 keeps
                 // the whole string.
-                int headerSize;
+                int prefixLength;
 
                 switch (_gameExpansion)
                 {
                     case GameExpansion.None:
-                        headerSize = 9;
+                        prefixLength = 9;
                         break;
                     case GameExpansion.TheWarChiefs:
-                        headerSize = 10;
+                        prefixLength = 10;
                         break;
                     case GameExpansion.TheAsianDynasties:
-                        headerSize = 10;
+                        prefixLength = 10;
                         break;
                     default:
-                        headerSize = 0;
+                        prefixLength = 0;
                         break;
                 }
 
-                string version = _gameVersion.Substring(headerSize);
+                string version = _gameVersion.Substring(prefixLength);
 
                 // Versions missing from the table are returned as the trimmed raw string.
                 if (_patches.ContainsKey(version))
@@ -587,7 +587,7 @@ namespace Torsario.Age3XRecRenamer.Model
             do
             {
                 currentByte = s.ReadByte();
-            } while ((currentByte >= 0) && ((byte)currentByte != settingsDelimiter));
+            } while ((currentByte >= 0) && (currentByte != settingsDelimiter));
 
             if (currentByte != settingsDelimiter)
             {
@@ -699,9 +699,9 @@ namespace Torsario.Age3XRecRenamer.Model
             int s_F = (floatArray[3] & 0x80) == 0x80 ? 1 : 0;
             // Unbiased exponent: the top 7 bits come from byte 3 and the low bit from bit 7 of
             // byte 2, minus 127. For example, 1.0f is bytes 00 00 80 3F, giving 0x7F - 0x7F = 0.
-            int e_F = ((((int)floatArray[3] & 0x7F) << 1) | ((floatArray[2] & 0x80) >> 7)) - 0x7f;
+            int e_F = (((floatArray[3] & 0x7F) << 1) | ((floatArray[2] & 0x80) >> 7)) - 0x7f;
             // 23-bit mantissa without the implicit leading bit, little-endian across bytes 0 to 2.
-            int m_F = ((int)floatArray[2] & 0x7F) << 16 | ((int)floatArray[1] << 8) | (int)floatArray[0];
+            int m_F = (floatArray[2] & 0x7F) << 16 | (floatArray[1] << 8) | floatArray[0];
             double result;
 
             // A raw exponent of 0 becomes -127 after unbiasing. With a zero mantissa the value is
@@ -785,14 +785,14 @@ namespace Torsario.Age3XRecRenamer.Model
 
         private int ReadInt32(Stream s)
         {
-            byte[] numOfPlayers = new byte[4];
+            byte[] int32Array = new byte[4];
 
-            if (s.Read(numOfPlayers, 0, 4) != 4)
+            if (s.Read(int32Array, 0, 4) != 4)
             {
                 throw new ArgumentException("Error retrieving Int32 from recorded game file", "s");
             }
 
-            return BitConverter.ToInt32(numOfPlayers, 0);
+            return BitConverter.ToInt32(int32Array, 0);
         }
 
         private string ReadUnicodeString(Stream s)
