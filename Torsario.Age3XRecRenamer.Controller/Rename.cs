@@ -143,7 +143,7 @@ namespace Torsario.Age3XRecRenamer.Controller{
 				
 				// The full path is cut to 260 - 9 - 1 = 250 characters, and then ".age3xrec" is
 				// added, giving 259 characters.
-				if (newFileName.Length > 259)
+				if (newFileName.Length > maxFileNameLength - 1)
 				{
 					newFileName = newFileName.Substring(0, maxFileNameLength - fileExt.Length -1) +fileExt;
 				}
